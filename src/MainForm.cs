@@ -1885,6 +1885,15 @@ namespace CalveMex
         protected override void WndProc(ref Message m)
         {
             int data = m.Msg;
+            // WM_DEVICECHANGE: DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE
+            if (data == 0x0219 && m.WParam.ToInt32() == 0x8000)
+            {
+                DetectComPortPlugin();
+            }
+            else if (data == 0x0219 && m.WParam.ToInt32() == 0x8004)
+            {
+                DetectComPortUnplug();
+            }
             base.WndProc(ref m);
         }
 
