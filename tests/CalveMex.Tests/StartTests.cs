@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.IO.Ports;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -9,12 +11,11 @@ namespace CalveMex.Tests
         [Fact]
         public void MainWindowStartsAskingForConfig()
         {
-            using (MainForm form = new MainForm())
+            using (MainForm form = Ui.Open())
             {
-                form.Show();
-                Application.DoEvents();
                 Assert.EndsWith("Upgrade Tool_V" + typeof(MainForm).Assembly.GetName().Version, form.Text);
                 Assert.False(Ui.Find<Button>(form, "btnStart").Enabled);
+                Assert.Equal(SerialPort.GetPortNames(), Ui.Find<ComboBox>(form, "cbComList").Items.Cast<string>());
                 Assert.Equal("115200", Ui.Find<ComboBox>(form, "cbBaudrate").SelectedItem);
                 Label info = Ui.Find<Label>(form, "lbInfo");
                 Assert.Equal("Please check the config", info.Text);
