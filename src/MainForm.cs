@@ -620,6 +620,7 @@ namespace CalveMex
                         }
                         else
                         {  
+                            bOk = false;
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = string.Format("AT+CSUB");//读取版本号
@@ -780,6 +781,8 @@ namespace CalveMex
                                     pbProcess.Value = curLine;
 
                                     sendTimer.Start();
+                                    // Any acked line cancels the 30 s watchdog started by a resend.
+                                    TimeOUT.Stop();
                                 }
                                 else
                                 {
@@ -814,9 +817,12 @@ namespace CalveMex
 
                                 // sendTimer is left stopped in STEP_UPGRADE. sendTimer_Tick has no
                                 // case for this step, so a tick here would end the run through the
-                                // default branch. Progress during flashing is guarded only by
-                                // TimeOUT.
+                                // default branch. Flashing is guarded by TimeOUT, started here and
+                                // restarted by each progress report.
                                 sendTimer.Stop();
+                                TimeOUT.Stop();
+                                TimeOUT.Interval = 30000;
+                                TimeOUT.Start();
                                 this.AddProsessInfo("Upgrading", "Doing", "Start Upgrade");
                                 pbProcess.Value = 0;
 
@@ -1163,6 +1169,7 @@ namespace CalveMex
                         }
                         else
                         {
+                            bOk = false;
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = string.Format("AT+CSUB");//读取版本号
@@ -1182,7 +1189,7 @@ namespace CalveMex
                     }
                     break;
                 case ProcessStep.STEP_READSUBEDITIONVER:
-                    if ((dataRecv.IndexOf("ble") >= 0) || (dataRecv.IndexOf("BlE") >= 0) || (dataRecv.IndexOf("BLe") >= 0) || (dataRecv.IndexOf("Ble") >= 0))
+                    if ((dataRecv.IndexOf("ble") >= 0) || (dataRecv.IndexOf("BLE") >= 0) || (dataRecv.IndexOf("BlE") >= 0) || (dataRecv.IndexOf("BLe") >= 0) || (dataRecv.IndexOf("Ble") >= 0))
                     {
                         this.AddProsessInfo("VERSION:", "Done", dataRecv);
                         this.tbMcuVer.Text = dataRecv;
@@ -1359,6 +1366,9 @@ namespace CalveMex
                                 ShowMessage("Upgrading", Color.Red);
 
                                 sendTimer.Stop();
+                                TimeOUT.Stop();
+                                TimeOUT.Interval = 30000;
+                                TimeOUT.Start();
                                 this.AddProsessInfo("Upgrading", "Doing", "Start Upgrade");
                                 pbProcess.Value = 0;
 
@@ -1440,15 +1450,15 @@ namespace CalveMex
 						    string totalCount = System.Text.RegularExpressions.Regex.Replace(words[1], "[^0-9]+", "");
 						    // Integer percentage of the first number over the second. Fields whose
 						    // digits are 45 and 120 give 45 * 100 / 120 = 37. The bar value
-						    // assigned below is that times ten. The catch absorbs values above
-						    // pbProcess.Maximum, which StartProcess set to the block count.
+						    // assigned below is that share of pbProcess.Maximum, which StartProcess
+						    // set to the block count. The catch absorbs values out of range.
 						    int percent = Convert.ToInt32((int.Parse(sentCount))*100 / (int.Parse(totalCount)));
 						    TimeOUT.Stop();
 						    TimeOUT.Interval = 30000;
 						    TimeOUT.Start();
 						    try
 						    {
-							    pbProcess.Value = percent * 10;
+							    pbProcess.Value = percent * pbProcess.Maximum / 100;
 						    }
 						    catch (Exception ex)
 						    {
@@ -1628,6 +1638,7 @@ namespace CalveMex
         private void StopProcess(bool over)
         {
             DisposeSerialPort();
+            TimeOUT.Stop();
 
             wakeupCnt = 0;
             sendCnt = 0;
@@ -1655,6 +1666,7 @@ namespace CalveMex
         private void StopProcess(bool over,string str)
         {
             DisposeSerialPort();
+            TimeOUT.Stop();
 
             wakeupCnt = 0;
             sendCnt = 0;

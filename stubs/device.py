@@ -6,13 +6,14 @@ or BLE block as it arrives, and after an upgrade restarts with a version compute
 it received. It keeps a slave descriptor open itself, so that the tool can close and reopen the
 port, and removes the link when it ends.
 
-Usage: device.py LINK [--model TV100] [--ble-tag 0102]
+Usage: device.py LINK [--model TV100] [--ble-tag 0102] [--refuse N] [--delay S] [--silent-flash]
 """
 import argparse
 import os
 import pty
 import signal
 import sys
+import time
 import tty
 
 
@@ -36,9 +37,12 @@ def srec_ok(record):
 
 
 class Device:
-    def __init__(self, model, ble_tag):
+    def __init__(self, model, ble_tag, refuse=None, delay=0, silent_flash=False):
         self.model = model
         self.ble_tag = ble_tag
+        self.refuse = refuse              # line or block refused once, as a garbled one would be
+        self.delay = delay                # seconds before each line or block is answered
+        self.silent_flash = silent_flash  # no answer at all to the flash command
         self.echo = False
         self.mcu_version = model + '_V1'
         self.ble_version = 'BLE ' + ble_tag
@@ -77,6 +81,9 @@ class Device:
         if fields[0] == '1' and len(fields) == 3 and kind == self.kind:
             index = fields[1]
             chunk = self.check(kind, fields[2])
+            time.sleep(self.delay)
+            if index == self.refuse:
+                self.refuse, chunk = None, None
             if chunk is None or index != str(len(self.image) + 1) or len(self.image) == self.total:
                 return ['+%s:Line%s Error' % (kind, index)]
             self.image.append(chunk)
@@ -85,7 +92,7 @@ class Device:
                 out.append('+%s:Download OK' % kind)
             return out
         if fields == ['2'] and kind == self.kind and self.total and len(self.image) == self.total:
-            return self.flash(kind)
+            return [] if self.silent_flash else self.flash(kind)
         return ['ERROR']
 
     def check(self, kind, data):
@@ -125,9 +132,12 @@ def main():
     parser.add_argument('link', help='path to link the port at, such as /dev/ttyUSB0')
     parser.add_argument('--model', default='TV100')
     parser.add_argument('--ble-tag', default='0102')
+    parser.add_argument('--refuse', help='line or block number to answer with Error once')
+    parser.add_argument('--delay', type=float, default=0)
+    parser.add_argument('--silent-flash', action='store_true')
     args = parser.parse_args()
 
-    device = Device(args.model, args.ble_tag)
+    device = Device(args.model, args.ble_tag, args.refuse, args.delay, args.silent_flash)
     master, slave = pty.openpty()
     tty.setraw(slave)
     if os.path.islink(args.link):

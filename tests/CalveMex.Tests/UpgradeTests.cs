@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -30,6 +31,14 @@ namespace CalveMex.Tests
             return Ui.Find<ListView>(form, "lvProcessInfo").Items.Cast<ListViewItem>()
                 .Select(i => string.Join(" | ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)))
                 .ToArray();
+        }
+
+        /// <summary>
+        /// The 30 s watchdog (TimeOUT) that resends and flashing run under.
+        /// </summary>
+        private static Timer Watchdog(MainForm form)
+        {
+            return (Timer)typeof(MainForm).GetField("TimeOUT", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
         [Fact]
@@ -94,6 +103,42 @@ namespace CalveMex.Tests
             {
                 Assert.Equal("Send Fail", Ui.Run(form, device.Link, path));
                 Assert.Contains("Send data | Doing | Line: 3 Resend data 50 times", Tasks(form));
+                // The resends' watchdog ends with the run, so it cannot cut the next one short.
+                Assert.False(Watchdog(form).Enabled);
+            }
+        }
+
+        [Fact]
+        public void LineRefusedOnceIsResentAndTransferGoesOn()
+        {
+            using (DeviceStandIn device = new DeviceStandIn("--refuse 2 --delay 0.2"))
+            using (MainForm form = Ui.Open())
+            {
+                Button start = Ui.Start(form, device.Link, Sample("TV100_MCU_V2.srec"));
+                Assert.True(Ui.PumpUntil(() => Tasks(form).Contains("Send data | Doing | Line: 4"), 20));
+                // Acked lines stop the resend's watchdog, so a long transfer is not cut short.
+                Assert.False(Watchdog(form).Enabled);
+                Ui.PumpUntil(() => start.Text == "Start", 60);
+                Assert.Equal("Success", Ui.Find<Label>(form, "lbInfo").Text);
+            }
+        }
+
+        [Theory]
+        [InlineData("TV100_MCU_V2.srec")]
+        [InlineData("TV100_BLE_0102.bin")]
+        public void DeviceSilentWhileFlashingEndsRunAsTimeout(string name)
+        {
+            using (DeviceStandIn device = new DeviceStandIn("--silent-flash"))
+            using (MainForm form = Ui.Open())
+            {
+                Button start = Ui.Start(form, device.Link, Sample(name));
+                Assert.True(Ui.PumpUntil(() => Tasks(form).Contains("Upgrading | Doing | Start Upgrade") && Watchdog(form).Enabled, 20));
+                Assert.False(start.Enabled);
+                // Brings the 30 s deadline forward.
+                Watchdog(form).Interval = 100;
+                Assert.True(Ui.PumpUntil(() => start.Text == "Start", 5));
+                Assert.Equal("Timeout", Ui.Find<Label>(form, "lbInfo").Text);
+                Assert.True(start.Enabled);
             }
         }
 
