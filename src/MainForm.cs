@@ -390,7 +390,7 @@ namespace CalveMex
             {
                 spCom.WriteLine(str);
 
-                string strLog = string.Format("{0}\tWrite: {1}", DateTime.Now.ToString(), str);
+                string strLog = string.Format("{0}\tWrite: {1}", DateTime.Now, str);
                 Console.WriteLine(strLog);
                 if (this.logForm != null)
                 {
@@ -482,7 +482,7 @@ namespace CalveMex
         {
             dataRecv = dataRecv.Trim();
 
-            string strLog = string.Format("{0}\tRecv: {1}", DateTime.Now.ToString(), dataRecv);
+            string strLog = string.Format("{0}\tRecv: {1}", DateTime.Now, dataRecv);
             Console.WriteLine(strLog);
             if (this.logForm != null)
             {
@@ -601,7 +601,7 @@ namespace CalveMex
                             bOk = false;
 						    bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
-                            atStr1 = string.Format("AT+CSUB");//读取版本号
+                            atStr1 = "AT+CSUB";//读取版本号
                             this.AddProsessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
@@ -623,7 +623,7 @@ namespace CalveMex
                             bOk = false;
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
-                            atStr1 = string.Format("AT+CSUB");//读取版本号
+                            atStr1 = "AT+CSUB";//读取版本号
                             this.AddProsessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
@@ -667,7 +667,7 @@ namespace CalveMex
 					}
                     else if (dataRecv.StartsWith("OK"))
                     {
-                        atStr1 = string.Format("ATI");//读取版本号
+                        atStr1 = "ATI";//读取版本号
                         bSubEdition = false;
                         if (spCom_SendData(atStr1))
                         {
@@ -717,7 +717,7 @@ namespace CalveMex
                                 sendTimer.Stop();
                                 sendTimer.Interval = 200;
 
-                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", lines.Length.ToString()));
+                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", lines.Length));
                                 sendTimer.Start();
                             }
                             else
@@ -810,7 +810,7 @@ namespace CalveMex
                             // device. "Update OK" re-enables it.
                             btnStart.Enabled = false;
 
-                            atStr1 = String.Format("AT+MCUBIN=2");
+                            atStr1 = "AT+MCUBIN=2";
                             if (spCom_SendData(atStr1))
                             {
                                 ShowMessage("Upgrading", Color.Red);
@@ -997,7 +997,7 @@ namespace CalveMex
                 // repeated.
                 case ProcessStep.STEP_RDY:
                     {
-                        atStr1 = string.Format("AT+MCUCMD=14"); //等待模块关机充电灯闪        
+                        atStr1 = "AT+MCUCMD=14"; //等待模块关机充电灯闪        
                         spCom_SendData(atStr1);
                         pStep = ProcessStep.STEP_OVER;
                         break;
@@ -1017,7 +1017,7 @@ namespace CalveMex
         {
             dataRecv = dataRecv.Trim();
 
-            string strLog = string.Format("{0}\tRecv: {1}", DateTime.Now.ToString(), dataRecv);
+            string strLog = string.Format("{0}\tRecv: {1}", DateTime.Now, dataRecv);
             Console.WriteLine(strLog);
             if (this.logForm != null)
             {
@@ -1154,7 +1154,7 @@ namespace CalveMex
                             bOk = false;
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
-                            atStr1 = string.Format("AT+CSUB");//读取版本号
+                            atStr1 = "AT+CSUB";//读取版本号
                             this.AddProsessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
@@ -1172,7 +1172,7 @@ namespace CalveMex
                             bOk = false;
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
-                            atStr1 = string.Format("AT+CSUB");//读取版本号
+                            atStr1 = "AT+CSUB";//读取版本号
                             this.AddProsessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
@@ -1212,7 +1212,7 @@ namespace CalveMex
 					} 					
                     else if (dataRecv.StartsWith("OK"))
                     {
-                        atStr1 = string.Format("ATI");//读取版本号
+                        atStr1 = "ATI";//读取版本号
                         bSubEdition = false;
                         if (spCom_SendData(atStr1))
                         {
@@ -1246,7 +1246,7 @@ namespace CalveMex
 							   	(fmVer.IndexOf("GL300W", StringComparison.OrdinalIgnoreCase) >= 0)))
                         {
                             pStep = ProcessStep.STEP_START;
-                            atStr1 = String.Format("AT+BLEBIN=0,{0}", (linesBLE.Count));
+                            atStr1 = String.Format("AT+BLEBIN=0,{0}", linesBLE.Count);
                             if (spCom_SendData(atStr1))
                             {
                                 ShowMessage("Send firmware to device", Color.Red);
@@ -1254,7 +1254,7 @@ namespace CalveMex
                                 sendTimer.Stop();
                                 sendTimer.Interval = 200;
 
-                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", linesBLE.Count.ToString()));
+                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", linesBLE.Count));
                                 sendTimer.Start();
                             }
                             else
@@ -1283,7 +1283,7 @@ namespace CalveMex
                             {
                                 // Each byte becomes two uppercase hex digits. A full 256-byte
                                 // block is therefore 512 characters, plus 2 for the CRC.
-                                loaddata.Append(((int)(linesBLE[curLine][i])).ToString("X2"));
+                                loaddata.Append(linesBLE[curLine][i].ToString("X2"));
                             }
                             loaddata.Append(CRC8(linesBLE[curLine]).ToString("X2"));
                             atStr1 = String.Format("AT+BLEBIN=1,{0},{1}",curLine + 1, loaddata); 
@@ -1320,7 +1320,7 @@ namespace CalveMex
                                 StringBuilder loaddata = new StringBuilder();
                                 for (int i = 0; i < linesBLE[curLine].Length; i++)
                                 {
-                                    loaddata.Append(((int)(linesBLE[curLine][i])).ToString("X2"));
+                                    loaddata.Append(linesBLE[curLine][i].ToString("X2"));
                                 }
                                 loaddata.Append(CRC8(linesBLE[curLine]).ToString("X2"));
                                 atStr1 = String.Format("AT+BLEBIN=1,{0},{1}", curLine + 1, loaddata);
@@ -1360,7 +1360,7 @@ namespace CalveMex
 
                             btnStart.Enabled = false;
 
-                            atStr1 = String.Format("AT+BLEBIN=2");
+                            atStr1 = "AT+BLEBIN=2";
                             if (spCom_SendData(atStr1))
                             {
                                 ShowMessage("Upgrading", Color.Red);
@@ -1388,7 +1388,7 @@ namespace CalveMex
                             StringBuilder loaddata = new StringBuilder();
                             for (int i = 0; i < linesBLE[curLine].Length; i++)
                             {
-                                loaddata.Append(((int)(linesBLE[curLine][i])).ToString("X2"));
+                                loaddata.Append(linesBLE[curLine][i].ToString("X2"));
                             }
                             loaddata.Append(CRC8(linesBLE[curLine]).ToString("X2"));
                             atStr1 = String.Format("AT+BLEBIN=1,{0},{1}", curLine + 1, loaddata);
@@ -1452,7 +1452,7 @@ namespace CalveMex
 						    // digits are 45 and 120 give 45 * 100 / 120 = 37. The bar value
 						    // assigned below is that share of pbProcess.Maximum, which StartProcess
 						    // set to the block count. The catch absorbs values out of range.
-						    int percent = Convert.ToInt32((int.Parse(sentCount))*100 / (int.Parse(totalCount)));
+						    int percent = int.Parse(sentCount) * 100 / int.Parse(totalCount);
 						    TimeOUT.Stop();
 						    TimeOUT.Interval = 30000;
 						    TimeOUT.Start();
@@ -1524,7 +1524,7 @@ namespace CalveMex
                     break;
                 case ProcessStep.STEP_RDY:
                     {
-                        atStr1 = string.Format("AT+MCUCMD=14"); //等待模块关机充电灯闪        
+                        atStr1 = "AT+MCUCMD=14"; //等待模块关机充电灯闪        
                         spCom_SendData(atStr1);
                         pStep = ProcessStep.STEP_OVER;
                         break;
@@ -1869,7 +1869,7 @@ namespace CalveMex
                 case ProcessStep.STEP_RDY:
                     {
                         sendTimer.Stop();
-                        string atStr = string.Format("AT+MCUCMD=14"); //等待模块关机充电灯闪        
+                        string atStr = "AT+MCUCMD=14"; //等待模块关机充电灯闪        
                         spCom_SendData(atStr);
                         pStep = ProcessStep.STEP_OVER;
                         sendTimer.Interval = 500;
@@ -1973,7 +1973,7 @@ namespace CalveMex
                 if (bCurrentPortStillPlugIn)
                 {
                     PlugIn = false;
-                    Console.WriteLine(pStep.ToString());
+                    Console.WriteLine(pStep);
                     // Losing the port is expected while the device reboots or is being confirmed,
                     // and after an error. Only other steps end the run as "Device Unplug".
                     if (pStep != ProcessStep.STEP_REBOOT && pStep != ProcessStep.STEP_OVER && pStep != ProcessStep.STEP_ERROR && pStep != ProcessStep.STEP_CONFIRM)
@@ -2086,7 +2086,7 @@ namespace CalveMex
 		/// </summary>
 		public byte CRC8(byte[] buffer)
         {
-            byte poly = (byte)0x07; //g(x)=x^8+x^2+x+1
+            byte poly = 0x07; //g(x)=x^8+x^2+x+1
 
             byte CRC = 0;
 
@@ -2106,7 +2106,7 @@ namespace CalveMex
                     }
                 }
             }
-            return Convert.ToByte(CRC & 0xff);
+            return CRC;
 
         }
 
