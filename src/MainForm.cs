@@ -458,7 +458,7 @@ namespace CalveMex
 
                             // Lines containing "SENSOR ID" or "BAT_CTRL_ON:" never reach the
                             // parser.
-                            if (sn.Contains("") && !sn.Contains("SENSOR ID") && !sn.Contains("BAT_CTRL_ON:"))
+                            if (!sn.Contains("SENSOR ID") && !sn.Contains("BAT_CTRL_ON:"))
                             {
                                 Invoke(dataReceived, sn);
                             }
@@ -687,11 +687,11 @@ namespace CalveMex
                         string fileName = System.IO.Path.GetFileName(this.tbFilePath.Text);
                         // The model is the file name up to its first underscore, so
                         // "ABC123_V1.srec" gives "ABC123". str2 is the version line up to its
-                        // first underscore. With the sample in the comment at 810 that is
+                        // first underscore. With the sample noted where mcuVer is set, that is
                         // "+MCUCMD=1:062316", so str2 only equals str when the file name begins
                         // with that whole field.
                         string str = fileName.Split('_')[0].Trim();
-                        string str2 = mcuVer.Split('_')[0].Trim(); ;
+                        string str2 = mcuVer.Split('_')[0].Trim();
                         // This check must stay ahead of the match below. "CL10P" contains "CL10",
                         // which the next condition accepts.
                         if (fmVer.Length <= 0 || fmVer.Contains("CL10P"))
@@ -1914,7 +1914,7 @@ namespace CalveMex
             try
             {
                 string[] al = System.IO.Ports.SerialPort.GetPortNames();
-                bool bCurrentPortPlugIn = false; // We need to check if the current port is still trere
+                bool bCurrentPortPlugIn = false; // We need to check if the current port is there again
                 foreach (String s in al)
                 {
                     // A replug counts only after an unplug cleared PlugIn, so repeated calls with
@@ -1955,8 +1955,7 @@ namespace CalveMex
             try
             {
                 string[] al = System.IO.Ports.SerialPort.GetPortNames();
-                bool bCurrentPortStillPlugIn = true; // We need to check if the current port is still trere
-                bCurrentPortStillPlugIn = true;
+                bool bCurrentPortStillPlugIn = true; // We need to check if the current port is still there
                 foreach (String s in al)
                 {
                     if (s.Contains(cbComList.SelectedItem.ToString()))
