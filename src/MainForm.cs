@@ -246,19 +246,19 @@ namespace CalveMex
                 if(System.IO.Path.GetExtension(this.tbFilePath.Text).Contains(".srec"))
                 {
                     this.ShowMessage("Begin", Color.Red);
-                    this.AddProsessInfo("Load Firmware", "Doing", "Begin to read file");
+                    this.AddProcessInfo("Load Firmware", "Doing", "Begin to read file");
                     lines = File.ReadAllLines(this.tbFilePath.Text);
-                    this.AddProsessInfo("Load Firmware", "Done", String.Format("Total {0} lines", lines.Length));
+                    this.AddProcessInfo("Load Firmware", "Done", String.Format("Total {0} lines", lines.Length));
                     fileopenble = false;
                 }
                 else
                 {
                     this.ShowMessage("Begin", Color.Red);
-                    this.AddProsessInfo("Load Firmware", "Doing", "Begin to read file");
+                    this.AddProcessInfo("Load Firmware", "Doing", "Begin to read file");
                     byte[] bfile = File.ReadAllBytes(this.tbFilePath.Text);
                     // The count reported as lines is the block count, e.g. 1000 bytes gives 4.
                     linesBLE = SplitArray<byte>(bfile, 256);
-                    this.AddProsessInfo("Load Firmware", "Done", String.Format("Total {0} lines", linesBLE.Count));
+                    this.AddProcessInfo("Load Firmware", "Done", String.Format("Total {0} lines", linesBLE.Count));
                     fileopenble = true;
                 }
 
@@ -268,7 +268,7 @@ namespace CalveMex
             {
                 Console.WriteLine(ex.ToString());
                 this.ShowMessage("Read File Failed!", Color.Red);
-                this.AddProsessInfo("Load Firmware", "Error", "Read File Failed");
+                this.AddProcessInfo("Load Firmware", "Error", "Read File Failed");
                 return false;
 
             }
@@ -496,7 +496,7 @@ namespace CalveMex
                     if (dataRecv.StartsWith("OK"))
                     {
                         pStep = ProcessStep.STEP_WAIT_WAKEUP;
-                        this.AddProsessInfo("Wake up device", "Done", "Wake up success");
+                        this.AddProcessInfo("Wake up device", "Done", "Wake up success");
 
                         // ATE1 is the standard AT command that turns echo on. STEP_READVER waits
                         // for the echoed "AT+MCUCMD=1" line, so without echo the flow would sit in
@@ -516,7 +516,7 @@ namespace CalveMex
                 case ProcessStep.STEP_WAIT_WAKEUP:
                     if (dataRecv.Contains("OK"))
                     {
-                        this.AddProsessInfo("Wake up device", "Done", "Wake up success");
+                        this.AddProcessInfo("Wake up device", "Done", "Wake up success");
 
 						        //显示软件版本
 						        string str = System.IO.Path.GetFileName(this.tbFilePath.Text);
@@ -538,7 +538,7 @@ namespace CalveMex
 							{
 								sendTimer.Stop();
 
-								this.AddProsessInfo(strDesc, "Doing", "Read Version");
+								this.AddProcessInfo(strDesc, "Doing", "Read Version");
 								sendTimer.Start();
 
 							}
@@ -553,7 +553,7 @@ namespace CalveMex
 					if(dataRecv.Contains("MUPD READY"))
 					{
 						pStep = ProcessStep.STEP_READVER;
-						this.AddProsessInfo("Check Device Status", "Done", "Device status ready");	
+						this.AddProcessInfo("Check Device Status", "Done", "Device status ready");	
 
 												
 						//显示软件版本
@@ -562,7 +562,7 @@ namespace CalveMex
 						{
 							sendTimer.Stop();
 
-							this.AddProsessInfo("MCU Version", "Doing", "Read Version");
+							this.AddProcessInfo("MCU Version", "Doing", "Read Version");
 							sendTimer.Start();
 
 						}
@@ -587,7 +587,7 @@ namespace CalveMex
 				    if((dataRecv.IndexOf("Mcuv") >= 0) || (dataRecv.IndexOf("Mcub") >= 0) || (dataRecv.IndexOf("MCUR") >= 0) || (dataRecv.IndexOf("McuR") >= 0) )
 
                     {
-                        this.AddProsessInfo("MCU Version", "Done", dataRecv);
+                        this.AddProcessInfo("MCU Version", "Done", dataRecv);
 
                         this.tbMcuVer.Text = dataRecv;
                         mcuVer = tbMcuVer.Text.Trim(); // +MCUCMD=1:062316_H01A03R05_UBI_GL520M_01.40.00.003_00
@@ -602,7 +602,7 @@ namespace CalveMex
 						    bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = "AT+CSUB";//读取版本号
-                            this.AddProsessInfo("Firmware Version", "Doing", "");
+                            this.AddProcessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
                                 sendTimer.Stop();
@@ -624,7 +624,7 @@ namespace CalveMex
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = "AT+CSUB";//读取版本号
-                            this.AddProsessInfo("Firmware Version", "Doing", "");
+                            this.AddProcessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
                                 sendTimer.Stop();
@@ -642,14 +642,14 @@ namespace CalveMex
                 case ProcessStep.STEP_READSUBEDITIONVER:
                     if ((dataRecv.IndexOf("Mcuv") >= 0) || (dataRecv.IndexOf("Mcub") >= 0) || (dataRecv.IndexOf("MCUR") >= 0) || (dataRecv.IndexOf("McuR") >= 0))
                     {
-                        this.AddProsessInfo("MCU Version", "Done", dataRecv);
+                        this.AddProcessInfo("MCU Version", "Done", dataRecv);
                         this.tbMcuVer.Text = dataRecv; 
                         mcuVer = tbMcuVer.Text.Trim();
                     }
                     else if (dataRecv.IndexOf("R", StringComparison.OrdinalIgnoreCase) >= 0)//判断此固件是否是定制版本，防止部分模块出现空格字符串中含"R"
                     {
                         bSubEdition = true;
-                        this.AddProsessInfo("Firmware Version", "Done", dataRecv);
+                        this.AddProcessInfo("Firmware Version", "Done", dataRecv);
 						if(dataRecv.IndexOf("SubEdition", StringComparison.OrdinalIgnoreCase) >= 0)
 						{
                         	// Keeps the field after the first colon, so "SubEdition:ABC" gives
@@ -717,7 +717,7 @@ namespace CalveMex
                                 sendTimer.Stop();
                                 sendTimer.Interval = 200;
 
-                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", lines.Length));
+                                this.AddProcessInfo("Notice to begin", "Doing", String.Format("Data:{0}", lines.Length));
                                 sendTimer.Start();
                             }
                             else
@@ -735,7 +735,7 @@ namespace CalveMex
                 case ProcessStep.STEP_START:
                     if (dataRecv.IndexOf("Ready OK", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        this.AddProsessInfo("Notice to begin", "Done", dataRecv);
+                        this.AddProcessInfo("Notice to begin", "Done", dataRecv);
                         pStep = ProcessStep.STEP_SENDING;
 
                         //发送数据
@@ -746,7 +746,7 @@ namespace CalveMex
                             {
                                 sendTimer.Stop();
                                 sendTimer.Interval = 3000;
-                                this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
+                                this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
                                 sendTimer.Start();
                             }
                             else
@@ -777,7 +777,7 @@ namespace CalveMex
                                 if (spCom_SendData(atStr1))
                                 {
                                     sendTimer.Stop();
-                                    this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
+                                    this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
                                     pbProcess.Value = curLine;
 
                                     sendTimer.Start();
@@ -802,7 +802,7 @@ namespace CalveMex
                         }
                         else if (dataRecv.IndexOf("Download OK", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
-                            this.AddProsessInfo("Send data", "Done", dataRecv);
+                            this.AddProcessInfo("Send data", "Done", dataRecv);
 
                             pStep = ProcessStep.STEP_UPGRADE;
 
@@ -823,7 +823,7 @@ namespace CalveMex
                                 TimeOUT.Stop();
                                 TimeOUT.Interval = 30000;
                                 TimeOUT.Start();
-                                this.AddProsessInfo("Upgrading", "Doing", "Start Upgrade");
+                                this.AddProcessInfo("Upgrading", "Doing", "Start Upgrade");
                                 pbProcess.Value = 0;
 
                             }
@@ -852,7 +852,7 @@ namespace CalveMex
 
                                 // The count increases only after the resend was written.
                                 string strResend = String.Format("Resend data {0} times", ++reSendCnt);
-                                this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0} {1}", curLine + 1, strResend));
+                                this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0} {1}", curLine + 1, strResend));
                                 pbProcess.Value = curLine;
 
                                 sendTimer.Start();
@@ -886,7 +886,7 @@ namespace CalveMex
                         if ((dataRecv.IndexOf(sCompareLine, StringComparison.OrdinalIgnoreCase) >= 0) &&
                             (dataRecv.IndexOf("OK", StringComparison.OrdinalIgnoreCase) >= 0))
                         {
-                            this.AddProsessInfo("Upgrading", "Done", dataRecv);
+                            this.AddProcessInfo("Upgrading", "Done", dataRecv);
                             //Over
                             break;
                         }
@@ -908,7 +908,7 @@ namespace CalveMex
                         else if (dataRecv.IndexOf("+MCUBIN:Updated Line", StringComparison.OrdinalIgnoreCase) >= 0 &&
                         (dataRecv.IndexOf("OK", StringComparison.OrdinalIgnoreCase) >= 0))
                         {
-                            this.AddProsessInfo("Upgrading", "Doing", dataRecv);
+                            this.AddProcessInfo("Upgrading", "Doing", dataRecv);
                             // "+MCUBIN:Updated Line" is exactly 20 characters. Removing them from
                             // "+MCUBIN:Updated Line37 OK" leaves "37 OK", so words[0] is "37".
                             // This relies on the prefix starting the line; any other layout lands
@@ -955,7 +955,7 @@ namespace CalveMex
                 case ProcessStep.STEP_CONFIRM:
                     if ((dataRecv.IndexOf("Mcuv") >= 0) || (dataRecv.IndexOf("Mcub") >= 0) || (dataRecv.IndexOf("MCUR") >= 0) || (dataRecv.IndexOf("McuR") >= 0))
                     {
-                        this.AddProsessInfo("Upgraded", "Done", "Upgrade successful");
+                        this.AddProcessInfo("Upgraded", "Done", "Upgrade successful");
                         TimeOUT.Stop();
                         bMcuv = true;
                         this.tbMcuVer.Text = dataRecv;
@@ -978,7 +978,7 @@ namespace CalveMex
                         {
                             bMcuv = false;
                             bOk = false;
-                            this.AddProsessInfo("Upgraded", "Done", "Upgrade successful");
+                            this.AddProcessInfo("Upgraded", "Done", "Upgrade successful");
                             pStep = ProcessStep.STEP_RDY;
 
                         }
@@ -987,7 +987,7 @@ namespace CalveMex
                     {
                         sendTimer.Stop();
                         sendTimer.Interval = 2000;
-                        this.AddProsessInfo("Wait for boot", "Done", "Boot up");
+                        this.AddProcessInfo("Wait for boot", "Done", "Boot up");
                         sendTimer.Start(); 
                         break;
                     }
@@ -1031,7 +1031,7 @@ namespace CalveMex
                     if (dataRecv.StartsWith("OK"))
                     {
                         pStep = ProcessStep.STEP_WAIT_WAKEUP;
-                        this.AddProsessInfo("Wake up device", "Done", "Wake up success");
+                        this.AddProcessInfo("Wake up device", "Done", "Wake up success");
 
                         atStr1 = "ATE1";
                         if (spCom_SendData(atStr1))
@@ -1048,7 +1048,7 @@ namespace CalveMex
                 case ProcessStep.STEP_WAIT_WAKEUP:
                     if (dataRecv.Contains("OK"))
                     {
-                        this.AddProsessInfo("Wake up device", "Done", "Wake up success");
+                        this.AddProcessInfo("Wake up device", "Done", "Wake up success");
 
 					    //显示软件版本
 					    string str = System.IO.Path.GetFileName(this.tbFilePath.Text);
@@ -1078,7 +1078,7 @@ namespace CalveMex
 							{
 								sendTimer.Stop();
 
-								this.AddProsessInfo(strDesc, "Doing", "Read Version");
+								this.AddProcessInfo(strDesc, "Doing", "Read Version");
 								sendTimer.Start();
 
 							}
@@ -1093,7 +1093,7 @@ namespace CalveMex
 					if(dataRecv.Contains("MUPD READY"))
 					{
 						pStep = ProcessStep.STEP_READVER;
-						this.AddProsessInfo("Check Device Status", "Done", "Device status ready");	
+						this.AddProcessInfo("Check Device Status", "Done", "Device status ready");	
 
 						//显示BLE版本
 						string atStr = "AT+BLUENRG=16";
@@ -1103,7 +1103,7 @@ namespace CalveMex
 						{
 							sendTimer.Stop();
 
-							this.AddProsessInfo(strDesc, "Doing", "Read Version");
+							this.AddProcessInfo(strDesc, "Doing", "Read Version");
 							sendTimer.Start();
 
 						}
@@ -1126,7 +1126,7 @@ namespace CalveMex
                 case ProcessStep.STEP_WAIT_READVER:
                     if ((dataRecv.IndexOf("ble") >= 0) || (dataRecv.IndexOf("BLE") >= 0) || (dataRecv.IndexOf("BLe") >= 0) || (dataRecv.IndexOf("Ble") >= 0))
                     {
-                        this.AddProsessInfo("BLE Version", "Done", dataRecv);
+                        this.AddProcessInfo("BLE Version", "Done", dataRecv);
 
                         this.tbMcuVer.Text = dataRecv;
 
@@ -1155,7 +1155,7 @@ namespace CalveMex
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = "AT+CSUB";//读取版本号
-                            this.AddProsessInfo("Firmware Version", "Doing", "");
+                            this.AddProcessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
                                 sendTimer.Stop();
@@ -1173,7 +1173,7 @@ namespace CalveMex
                             bMcuv = false;
                             pStep = ProcessStep.STEP_READSUBEDITIONVER;
                             atStr1 = "AT+CSUB";//读取版本号
-                            this.AddProsessInfo("Firmware Version", "Doing", "");
+                            this.AddProcessInfo("Firmware Version", "Doing", "");
                             if (spCom_SendData(atStr1))
                             {
                                 sendTimer.Stop();
@@ -1191,14 +1191,14 @@ namespace CalveMex
                 case ProcessStep.STEP_READSUBEDITIONVER:
                     if ((dataRecv.IndexOf("ble") >= 0) || (dataRecv.IndexOf("BLE") >= 0) || (dataRecv.IndexOf("BlE") >= 0) || (dataRecv.IndexOf("BLe") >= 0) || (dataRecv.IndexOf("Ble") >= 0))
                     {
-                        this.AddProsessInfo("VERSION:", "Done", dataRecv);
+                        this.AddProcessInfo("VERSION:", "Done", dataRecv);
                         this.tbMcuVer.Text = dataRecv;
                         mcuVer = tbMcuVer.Text.Trim();
                     }
                     else if (dataRecv.IndexOf("R", StringComparison.OrdinalIgnoreCase) >= 0)//判断此固件是否是定制版本，防止部分模块出现空格字符串中含"R"
                     {
                         bSubEdition = true;
-                        this.AddProsessInfo("Firmware Version", "Done", dataRecv);
+                        this.AddProcessInfo("Firmware Version", "Done", dataRecv);
 						if(dataRecv.IndexOf("SubEdition", StringComparison.OrdinalIgnoreCase) >= 0)
 						{
                         	fmVer = dataRecv.Split(':')[1];
@@ -1254,7 +1254,7 @@ namespace CalveMex
                                 sendTimer.Stop();
                                 sendTimer.Interval = 200;
 
-                                this.AddProsessInfo("Notice to begin", "Doing", String.Format("Data:{0}", linesBLE.Count));
+                                this.AddProcessInfo("Notice to begin", "Doing", String.Format("Data:{0}", linesBLE.Count));
                                 sendTimer.Start();
                             }
                             else
@@ -1272,7 +1272,7 @@ namespace CalveMex
                 case ProcessStep.STEP_START:
                     if (dataRecv.IndexOf("Ready OK", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        this.AddProsessInfo("Notice to begin", "Done", dataRecv);
+                        this.AddProcessInfo("Notice to begin", "Done", dataRecv);
                         pStep = ProcessStep.STEP_SENDING;
 
                         //发送数据
@@ -1292,7 +1292,7 @@ namespace CalveMex
                             {
                                 sendTimer.Stop();
                                 sendTimer.Interval = 3000;
-                                this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
+                                this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
                                 sendTimer.Start();
                             }
                             else
@@ -1332,7 +1332,7 @@ namespace CalveMex
                                 if (spCom_SendData(atStr1))
                                 {
                                     sendTimer.Stop();
-                                    this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
+                                    this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0}", curLine + 1));
                                     pbProcess.Value = curLine;
                                     sendTimer.Start();
                                     // Any acked block cancels the 30 s watchdog started by a
@@ -1354,7 +1354,7 @@ namespace CalveMex
                         }
                         else if (dataRecv.IndexOf("Download OK", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
-                            this.AddProsessInfo("Send data", "Done", dataRecv);
+                            this.AddProcessInfo("Send data", "Done", dataRecv);
 
                             pStep = ProcessStep.STEP_UPGRADE;
 
@@ -1369,7 +1369,7 @@ namespace CalveMex
                                 TimeOUT.Stop();
                                 TimeOUT.Interval = 30000;
                                 TimeOUT.Start();
-                                this.AddProsessInfo("Upgrading", "Doing", "Start Upgrade");
+                                this.AddProcessInfo("Upgrading", "Doing", "Start Upgrade");
                                 pbProcess.Value = 0;
 
                             }
@@ -1397,7 +1397,7 @@ namespace CalveMex
                                 sendTimer.Stop();
 
                                 string strResend = String.Format("Resend data {0} times", ++reSendCnt);
-                                this.AddProsessInfo("Send data", "Doing", String.Format("Line: {0} {1}", curLine + 1, strResend));
+                                this.AddProcessInfo("Send data", "Doing", String.Format("Line: {0} {1}", curLine + 1, strResend));
                                 pbProcess.Value = curLine;
 
                                 sendTimer.Start();
@@ -1424,7 +1424,7 @@ namespace CalveMex
                         if ((dataRecv.IndexOf(sCompareLine, StringComparison.OrdinalIgnoreCase) >= 0) &&
                             (dataRecv.IndexOf("OK", StringComparison.OrdinalIgnoreCase) >= 0))
                         {
-                            this.AddProsessInfo("Upgrading", "Done", dataRecv);
+                            this.AddProcessInfo("Upgrading", "Done", dataRecv);
                             //Over
                             break;
                         }
@@ -1444,7 +1444,7 @@ namespace CalveMex
 
                         else if(dataRecv.IndexOf("Transmitted") >= 0)
                         {
-                            this.AddProsessInfo("Upgrading", "Doing", dataRecv);
+                            this.AddProcessInfo("Upgrading", "Doing", dataRecv);
 						    string[] words = dataRecv.Split(',');
 						    string sentCount = System.Text.RegularExpressions.Regex.Replace(words[0], "[^0-9]+", "");
 						    string totalCount = System.Text.RegularExpressions.Regex.Replace(words[1], "[^0-9]+", "");
@@ -1488,7 +1488,7 @@ namespace CalveMex
                 case ProcessStep.STEP_CONFIRM:
                     if (dataRecv.IndexOf("BLE")>=0 || dataRecv.IndexOf("Ble")>=0 || dataRecv.IndexOf("blE")>=0 || dataRecv.IndexOf("BLe")>=0)
                     {
-                        this.AddProsessInfo("Upgraded", "Done", "Upgrade successful");
+                        this.AddProcessInfo("Upgraded", "Done", "Upgrade successful");
                         TimeOUT.Stop();
                         bMcuv = true;
                         this.tbMcuVer.Text = dataRecv;
@@ -1508,7 +1508,7 @@ namespace CalveMex
                         {
                             bMcuv = false;
                             bOk = false;
-                            this.AddProsessInfo("Upgraded", "Done", "Upgrade successful");
+                            this.AddProcessInfo("Upgraded", "Done", "Upgrade successful");
                             pStep = ProcessStep.STEP_RDY;
 
                         }
@@ -1517,7 +1517,7 @@ namespace CalveMex
                     {
                         sendTimer.Stop();
                         sendTimer.Interval = 2000;
-                        this.AddProsessInfo("Wait for boot", "Done", "Boot up");
+                        this.AddProcessInfo("Wait for boot", "Done", "Boot up");
                         sendTimer.Start(); 
                         break;
                     }
@@ -1605,7 +1605,7 @@ namespace CalveMex
                 //wake up the device
                 pStep = ProcessStep.STEP_WAKEUP;
 
-                this.AddProsessInfo("Wake up device", "Doing", "Begin");
+                this.AddProcessInfo("Wake up device", "Doing", "Begin");
 
                 wakeupCnt = 0;
                 sendCnt = 0;
@@ -1706,7 +1706,7 @@ namespace CalveMex
                         string atStr1 = "AT+ESLP=0";//防止睡眠退不出来
                         if (spCom_SendData(atStr1))
                         {
-                            this.AddProsessInfo("Wake up device", "Doing", String.Format("Send {0} times", wakeupCnt));
+                            this.AddProcessInfo("Wake up device", "Doing", String.Format("Send {0} times", wakeupCnt));
                             sendTimer.Start();
                         }
                         else
@@ -1729,7 +1729,7 @@ namespace CalveMex
 						{
 							if (spCom_SendData(atStr))
 							{
-								this.AddProsessInfo("Check Device Status", "Doing", String.Format("Send {0} times", wsRdyCnt));
+								this.AddProcessInfo("Check Device Status", "Doing", String.Format("Send {0} times", wsRdyCnt));
 								sendTimer.Start();
 							}
 							else
@@ -1811,7 +1811,7 @@ namespace CalveMex
                         sendTimer.Stop();
                         if (spCom_SendData(atStr))
                         {
-                            this.AddProsessInfo("Upgraded", "Doing", "Upgrade");
+                            this.AddProcessInfo("Upgraded", "Doing", "Upgrade");
                         }
                         else
                         {
@@ -1849,7 +1849,7 @@ namespace CalveMex
 						
                         if (spCom_SendData(atStr))
                         {
-                            this.AddProsessInfo("Upgraded", "Doing", "Upgrade");
+                            this.AddProcessInfo("Upgraded", "Doing", "Upgrade");
                         }
                         else
                         {
@@ -1955,21 +1955,21 @@ namespace CalveMex
             try
             {
                 string[] al = System.IO.Ports.SerialPort.GetPortNames();
-                bool bCurrentPortStillPlugIn = true; // We need to check if the current port is still there
+                bool bCurrentPortUnplugged = true; // We need to check if the current port is still there
                 foreach (String s in al)
                 {
                     if (s.Contains(cbComList.SelectedItem.ToString()))
                     {
                         if (PlugIn)
                         {
-                            bCurrentPortStillPlugIn = false;
+                            bCurrentPortUnplugged = false;
                             break;
                         }
                     }
                 }
                 // This flag stays true when the selected port is missing from the list, or when
                 // PlugIn is already false. That true case is what gets treated as an unplug.
-                if (bCurrentPortStillPlugIn)
+                if (bCurrentPortUnplugged)
                 {
                     PlugIn = false;
                     Console.WriteLine(pStep);
@@ -1998,7 +1998,7 @@ namespace CalveMex
         /// Consecutive updates for the same task overwrite the last row, so a thousand "Send data"
         /// updates stay one row. A different task adds a row. SubItems[0] is the item's own text.
         /// </summary>
-        private void AddProsessInfo(string task, string statu, string process)
+        private void AddProcessInfo(string task, string status, string process)
         {
             if (lvProcessInfo.Items.Count > 0)
             {
@@ -2006,21 +2006,21 @@ namespace CalveMex
                 if (last.Text != task)
                 {
                     ListViewItem info = new ListViewItem(task);
-                    info.SubItems.Add(statu);
+                    info.SubItems.Add(status);
                     info.SubItems.Add(process);
                     lvProcessInfo.Items.Add(info);
                 }
                 else
                 {
                     last.SubItems[0].Text = task;
-                    last.SubItems[1].Text = statu;
+                    last.SubItems[1].Text = status;
                     last.SubItems[2].Text = process;
                 }
             }
             else
             {
                 ListViewItem info = new ListViewItem(task);
-                info.SubItems.Add(statu);
+                info.SubItems.Add(status);
                 info.SubItems.Add(process);
                 lvProcessInfo.Items.Add(info);
 
